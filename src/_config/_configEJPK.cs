@@ -1,6 +1,6 @@
 using PriveTec.ImporterJPK._dodatek._config.model;
 using PriveTec.ImporterJPK._dodatek._licence;
-using PriveTec.ImporterJPK.Utils.Tools;
+using static PriveTec.ImporterJPK.Utils.Tools;
 using Soneta.Business;
 using Soneta.Config;
 using Soneta.Core;

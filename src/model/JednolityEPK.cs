@@ -6,7 +6,6 @@ using PriveTec.ImporterJPK._dodatek.model._JednolityEPK;
 using PriveTec.ImporterJPK.Utils;
 using Soneta.Business;
 using Soneta.Core;
-using Soneta.Ksiega;
 using Soneta.Kasa;
 using Soneta.Types;
 

@@ -2,7 +2,6 @@ using System;
 using Soneta.Business;
 using Soneta.Core;
 using Soneta.Kasa;
-using Soneta.Ksiega;
 using PriveTec.ImporterJPK.Utils;
 
 namespace PriveTec.ImporterJPK._dodatek._config.model

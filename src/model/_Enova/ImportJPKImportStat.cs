@@ -1,11 +1,9 @@
 using PriveTec.ImporterJPK._dodatek._config.model;
 using PriveTec.ImporterJPK.Utils;
 using Soneta.Business;
-using Soneta.Business.Db;
 using Soneta.Business.UI;
 using Soneta.CRM;
 using Soneta.Handel;
-using Soneta.Ksiega;
 using System;
 using System.Collections.Generic;
 using System.Linq;

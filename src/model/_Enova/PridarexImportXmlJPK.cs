@@ -1,18 +1,16 @@
 using PriveTec.ImporterJPK._dodatek._config.model;
 using PriveTec.ImporterJPK._dodatek._impPage;
-using PriveTec.ImporterJPK._dodatek.Migracja.Schematy;
 using PriveTec.ImporterJPK._dodatek.model._Enova.xml;
 using PriveTec.ImporterJPK._dodatek.model._JednolityEPK;
 using PriveTec.ImporterJPK.Utils;
 using Soneta.Business;
-using Soneta.Business.App;
 using Soneta.Business.UI;
 using Soneta.Core;
 using Soneta.CRM;
-using Soneta.CRM.CRMModule;
+using static Soneta.CRM.CRMModule;
 using Soneta.CRM.Workers;
 using Soneta.EwidencjaVat;
-using Soneta.EwidencjaVat.EwidencjaVatModule;
+using static Soneta.EwidencjaVat.EwidencjaVatModule;
 using Soneta.Tools;
 using Soneta.Types;
 using System;
@@ -756,7 +754,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                                 using (var t = EnovaSession.Logout(true))
                                 {
-                                    rejestr.Save(ImportFilter, stats, log, EnovaSession, pusteDokumenty: false);
+                                    rejestr.Save(ImportFilter, stats, log, EnovaSession, PusteDokumenty: false);
                                     t.Commit();
                                 }
                             }
@@ -962,7 +960,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                                 using (var t = EnovaSession.Logout(true))
                                 {
-                                    rejestr.Save(ImportFilter, stats, log, EnovaSession, pusteDokumenty: false);
+                                    rejestr.Save(ImportFilter, stats, log, EnovaSession, PusteDokumenty: false);
                                     t.Commit();
                                 }
                             }
@@ -1464,8 +1462,8 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                             // already filled procedures, and whether it expects EU
                                             // acquisition or split entries. The follow-up steps
                                             // below depend on these three values.
-                                            var res = rejestr.Save(ImportFilter, stats, log, sessionX, generujWNT: wnt, generujPodzialVAT: podzialVAT, 
-                                                generujWDT: wdt, pusteDokumenty: pusteDokumenty);
+                                            var res = rejestr.Save(ImportFilter, stats, log, sessionX, WNT: wnt, PodzielVat: podzialVAT, 
+                                                WDT: wdt, PusteDokumenty: pusteDokumenty);
                                             // A null row here leaves r null, and the follow-up
                                             // steps below need it.
                                             if (res.Item1 != null) r = (HandlowyEwidencja)res.Item1;

@@ -1,0 +1,53 @@
+using System.Linq;
+using PriveTec.ImporterJPK._dodatek._impPage;
+using Soneta.Business;
+using Soneta.Business.UI;
+using Soneta.Core;
+using Soneta.CRM;
+using Soneta.EwidencjaVat;
+using Soneta.Kasa;
+using Xunit;
+
+public class JpkFaTests
+{
+    [Fact]
+    public void ImportFakturTworzyKontrahentowSprzedazZakupIKorekte()
+    {
+        var login = new Login();
+        using var s = login.CreateSession(false, false);
+
+        var box = Host.Importuj(s, "jpk_fa.xml");
+
+        Assert.Equal(MessageBoxInformationType.Information, box.Type);
+        Assert.Contains("Zaimportowano Podmiotów: 2.", box.Text);
+        Assert.Contains("Zaimportowano Dokumentow: 3/3.", box.Text);
+
+        var odbiorca = CRMModule.GetInstance(s).Kontrahenci.Single(k => k.Nazwa == "Odbiorca S.A.");
+        Assert.Equal("1234563218", odbiorca.EuVAT);
+        Assert.Equal(("Długa", "5", "3", "00-950", "Warszawa"), (odbiorca.Adres.Ulica, odbiorca.Adres.NrDomu, odbiorca.Adres.NrLokalu, odbiorca.Adres.KodPocztowyS, odbiorca.Adres.Miejscowosc));
+        Assert.Equal(("Polska", "PL", RodzajPodmiotu.Krajowy), (odbiorca.Adres.Kraj, odbiorca.Adres.KodKraju, odbiorca.RodzajPodmiotu));
+
+        var dok = CoreModule.GetInstance(s).DokEwidencja;
+        var sprzedaz = (SprzedazEwidencja)dok.WgNumeruDokumentu["FV/1/2024"].Single();
+        var zakup = (ZakupEwidencja)dok.WgNumeruDokumentu["D/77/2024"].Single();
+        var korekta = (SprzedazEwidencja)dok.WgNumeruDokumentu["FK/1/2024"].Single();
+        Assert.Equal(("SPT", "ZR", "SPT"), (sprzedaz.Definicja.Symbol, zakup.Definicja.Symbol, korekta.Definicja.Symbol));
+        Assert.Same(odbiorca, sprzedaz.Podmiot);
+        Assert.Equal("Dostawca Sp. z o.o.", ((Kontrahent)zakup.Podmiot).Nazwa);
+        Assert.Same(sprzedaz, korekta.KorektaDo);
+
+        var wiersze = sprzedaz.NagEwidencjiVAT.Elementy.Select(e => (e.DefinicjaStawki.Stawka.Procent.Value, e.Netto.Value, e.VAT.Value, e.Brutto.Value)).ToList();
+        Assert.Equal(new[] { (0.23m, 1000m, 230m, 1230m), (0.08m, 500m, 40m, 540m) }, wiersze);
+
+        var naleznosc = Assert.IsType<Naleznosc>(sprzedaz.Platnosci.GetPrev());
+        Assert.Equal((1770m, "PLN", SposobZaplaty.Gotówka), (naleznosc.Kwota.Value, naleznosc.Kwota.Symbol, naleznosc.SposobZaplaty.Guid));
+        var zobowiazanie = Assert.IsType<Zobowiazanie>(korekta.Platnosci.GetPrev());
+        Assert.Equal(123m, zobowiazanie.Kwota.Value);
+
+        var ponownie = Host.Importuj(s, "jpk_fa.xml");
+        Assert.Contains(" - liczba duplikatów dokumentów: 3", ponownie.Text);
+        Assert.Contains(" - liczba duplikatów Podmiotów: 2", ponownie.Text);
+        Assert.Equal(3, dok.Count());
+        Assert.Equal(3, CRMModule.GetInstance(s).Kontrahenci.Count());
+    }
+}
