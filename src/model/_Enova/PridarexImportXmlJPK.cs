@@ -542,6 +542,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                         bool importSPT = ImportFilter.Params.cbDokSPT;
                         bool importZR = ImportFilter.Params.cbDokZR;
+                        stats.DokumentyPlik = jednolityEPK.LSprzedaz.Count + jednolityEPK.LZakup.Count;
 
                         if (importSPT)
                             foreach (var sJPK in jednolityEPK.LSprzedaz)
@@ -561,8 +562,8 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                 // same fields used when collecting.
                                 var o = CtnKontrahenci.Where(k => k.NIP == sJPK.NrKontrahenta && k.NAZWA == sJPK.NazwaKontrahenta).FirstOrDefault();
 
-                                //Jeżeli nie znajdziemy kontrahenta wg NIP i Nazwy sprawdzamy jeszcze po samej nazwie - jeżeli dana nazwa występuję w słowniku wyjątków to robimy to głównego incydentalnego
-                                if (o == null && STAŁY_KONTRAHENT.Contains(sJPK.NazwaKontrahenta))
+                                //Jeżeli nazwa występuje w słowniku wyjątków, to dokument idzie do głównego incydentalnego (takich kontrahentów się nie zakłada)
+                                if (STAŁY_KONTRAHENT.Contains(sJPK.NazwaKontrahenta))
                                 {
                                     rejestr.KontrahentGuid = ImportFilter.Session.GetCRM().Kontrahenci.Incydentalny.Guid;
                                     rejestr.KontrahentXml = null;
@@ -1056,6 +1057,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                         bool importSPT = ImportFilter.Params.cbDokSPT;
                         bool importZR = ImportFilter.Params.cbDokZR;
+                        stats.DokumentyPlik = jednolityEPK.LSprzedaz_V7M.Count + jednolityEPK.LZakup_V7M.Count;
 
                         if (importSPT)
                             foreach (var sJPK in jednolityEPK.LSprzedaz_V7M)

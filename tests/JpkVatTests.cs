@@ -1,0 +1,55 @@
+using System.Linq;
+using Soneta.Business;
+using Soneta.Business.UI;
+using Soneta.Core;
+using Soneta.CRM;
+using Soneta.EwidencjaVat;
+using Xunit;
+
+public class JpkVatTests
+{
+    private static HandlowyEwidencja Dokument(Session s, string numer)
+        => (HandlowyEwidencja)CoreModule.GetInstance(s).DokEwidencja.WgNumeruDokumentu[numer].Single();
+
+    [Fact]
+    public void ImportRejestruVatZeSprzedazaDetalicznaNaIncydentalnego()
+    {
+        using var s = new Login().CreateSession(false, false);
+
+        var box = Host.Importuj(s, "jpk_vat.xml");
+
+        Assert.Equal(MessageBoxInformationType.Information, box.Type);
+        Assert.Contains("Zaimportowano Podmiotów: 2.", box.Text);
+        Assert.Contains("Zaimportowano Dokumentow: 4/4.", box.Text);
+
+        var sprzedaz = Dokument(s, "FV/10/2024");
+        Assert.Equal("SPT", sprzedaz.Definicja.Symbol);
+        var wiersz = sprzedaz.NagEwidencjiVAT.Elementy.Single();
+        Assert.Equal((0.23m, 1000m, 230m), (wiersz.DefinicjaStawki.Stawka.Procent.Value, wiersz.Netto.Value, wiersz.VAT.Value));
+
+        var detal = Dokument(s, "RO/02/2024");
+        Assert.Same(CRMModule.GetInstance(s).Kontrahenci.Incydentalny, detal.Podmiot);
+        var wiersze = detal.NagEwidencjiVAT.Elementy.Select(e => (e.DefinicjaStawki.Stawka.Status, e.Netto.Value, e.VAT.Value, e.Rodzaj)).ToList();
+        Assert.Equal(new[] { (StatusStawkiVat.Zwolniona, 150m, 0m, RodzajZakupuVAT.Towary), (StatusStawkiVat.ZeroKrajowa, 50m, 0m, RodzajZakupuVAT.Usługi) }, wiersze);
+
+        var zakup = Dokument(s, "D/80/2024");
+        Assert.IsType<ZakupEwidencja>(zakup);
+        Assert.Equal("ZR", zakup.Definicja.Symbol);
+
+        Assert.Equal("sprzedaż", Dokument(s, "FK/10/2024").Opis);
+    }
+
+    [Fact]
+    public void UjemnaSprzedazJestKorektaGdyUstawionoKorekteUjemnejKwoty()
+    {
+        using var s = new Login().CreateSession(false, false);
+        var strona = Host.Strona(s);
+        strona.Params.cKorektaUjemnaKwota = true;
+
+        Host.Importuj(strona, "jpk_vat.xml");
+
+        var korekta = Dokument(s, "FK/10/2024");
+        Assert.Equal(("SPT", "korekta sprzedaży"), (korekta.Definicja.Symbol, korekta.Opis));
+        Assert.Equal("sprzedaż", Dokument(s, "FV/10/2024").Opis);
+    }
+}
