@@ -1,0 +1,104 @@
+using System.Linq;
+using PriveTec.ImporterJPK._dodatek._impPage;
+using Soneta.Business;
+using Soneta.Business.UI;
+using Soneta.Core;
+using Soneta.EwidencjaVat;
+using Xunit;
+
+public class JpkV7Tests
+{
+    private static DokEwidencji[] Dokumenty(Session s, string numer)
+        => CoreModule.GetInstance(s).DokEwidencja.WgNumeruDokumentu[numer].ToArray();
+
+    private static T Dokument<T>(Session s, string numer) where T : DokEwidencji
+        => Dokumenty(s, numer).OfType<T>().Single();
+
+    private static string[] Procedury(Session s, HandlowyEwidencja dok)
+        => CoreModule.GetInstance(s).RelProceduryVAT.Where(r => r.Dokument == dok).Select(r => r.Procedura.Typ + ":" + r.Procedura.Symbol).OrderBy(x => x).ToArray();
+
+    [Theory]
+    [InlineData("jpk_v7m.xml")]
+    [InlineData("jpk_v7k.xml")]
+    public void ImportV7ZProcedurami(string plik)
+    {
+        using var s = new Login().CreateSession(false, false);
+
+        var box = Host.Importuj(s, plik);
+
+        Assert.Equal(MessageBoxInformationType.Information, box.Type);
+        Assert.Contains("Zaimportowano Dokumentow: 7/7.", box.Text);
+        var sprzedaz = Dokument<SprzedazEwidencja>(s, "FV/20/2024");
+        Assert.Equal(new[] { "GRUPYTOWAROWE:01", "SPRZEDAZY:MPP", "SPRZEDAZY:SW" }, Procedury(s, sprzedaz));
+        Assert.Equal("FP", sprzedaz.TypDokumentuJPK.Symbol);
+        var zakup = Dokument<ZakupEwidencja>(s, "D/90/2024");
+        Assert.Equal(new[] { "ZAKUPY:IMP" }, Procedury(s, zakup));
+        Assert.Equal("MK", zakup.TypDokumentuJPK.Symbol);
+        Assert.Equal(2, Dokumenty(s, "WNT/1/2024").Length);
+        Assert.Equal(2, Dokumenty(s, "PV/1/2024").Length);
+        Assert.Equal("SPT", Dokument<SprzedazEwidencja>(s, "WDT/1/2024").Definicja.Symbol);
+    }
+
+    [Fact]
+    public void ProceduraWntGenerujeVatNaleznyINaliczony()
+    {
+        using var s = new Login().CreateSession(false, false);
+        var strona = Host.Strona(s);
+        strona.Params.ProceduraWNT = true;
+
+        Host.Importuj(strona, "jpk_v7m.xml");
+
+        var zakup = Dokument<ZakupEwidencja>(s, "WNT/1/2024");
+        Assert.Empty(Dokumenty(s, "WNT/1/2024").OfType<SprzedazEwidencja>());
+        Assert.Equal(("ZUE", false, 500m), (zakup.Definicja.Symbol, zakup.PodlegaVAT, zakup.Wartosc.Value));
+        Assert.Empty(zakup.NagEwidencjiVAT.Elementy);
+        foreach (var wygenerowany in new VATEwidencja[] { Dokument<FWUENabyciaNależnyEwidencja>(s, "WNT/1/2024"), Dokument<FWUENabyciaNaliczonyEwidencja>(s, "WNT/1/2024") })
+        {
+            var wiersz = wygenerowany.NagEwidencjiVAT.Elementy.Single();
+            Assert.Equal((0.23m, 500m, 115m), (wiersz.DefinicjaStawki.Stawka.Procent.Value, wiersz.Netto.Value, wiersz.VAT.Value));
+        }
+        Assert.Contains("Dokumentów VAT należny/naliczony: 1", Log.Lines("Import"));
+    }
+
+    [Fact]
+    public void PodzialVatDzieliPierwszyWierszZakupu()
+    {
+        using var s = new Login().CreateSession(false, false);
+        var strona = Host.Strona(s);
+        strona.Params.ProceduraPodzielVAT = true;
+
+        Host.Importuj(strona, "jpk_v7m.xml");
+
+        var zakup = Assert.IsType<ZakupEwidencja>(Assert.Single(Dokumenty(s, "PV/1/2024")));
+        var wiersze = zakup.NagEwidencjiVAT.Elementy.Select(e => (e.Netto.Value, e.VAT.Value, e.Brutto.Value)).ToArray();
+        Assert.Equal(new[] { (500m, 115m, 615m), (500m, 115m, 615m) }, wiersze);
+        Assert.Contains("Dokumentów do procedur VAT podzial: 1", Log.Lines("Import"));
+    }
+
+    [Fact]
+    public void ProceduraWdtZapisujeSprzedazNaDefinicjiUnijnej()
+    {
+        using var s = new Login().CreateSession(false, false);
+        var strona = Host.Strona(s);
+        strona.Params.ProceduraWDT = true;
+
+        Host.Importuj(strona, "jpk_v7m.xml");
+
+        var wdt = Dokument<SprzedazEwidencja>(s, "WDT/1/2024");
+        Assert.Equal(("SPTUE", "sprzedaż WDT"), (wdt.Definicja.Symbol, wdt.Opis));
+        Assert.Equal("SPT", Dokument<SprzedazEwidencja>(s, "FV/20/2024").Definicja.Symbol);
+    }
+
+    [Fact]
+    public void StawkaZKwotNettoIVat()
+    {
+        using var s = new Login().CreateSession(false, false);
+
+        Host.Importuj(s, "stawki.xml");
+
+        // Within a grosz of a whole rate gives that rate; a VAT of 3 or less (and no match) gives the ratio.
+        var stawki = new[] { "S/1", "S/2", "S/3" }
+            .Select(n => ((HandlowyEwidencja)Dokumenty(s, n).Single()).NagEwidencjiVAT.Elementy.Single().DefinicjaStawki.Stawka.Procent.Value);
+        Assert.Equal(new[] { 0.08m, 0.08m, 0.23m }, stawki);
+    }
+}
