@@ -22,7 +22,6 @@ namespace Soneta.Kasa
         public static readonly Guid Gotówka = new Guid("00000000-0000-0000-0000-0000000000a1");
         public static readonly Guid Przelew = new Guid("00000000-0000-0000-0000-0000000000a2");
 
-        public string Nazwa { get; set; }
         public TypySposobowZaplaty Typ { get; set; }
     }
 

@@ -30,8 +30,8 @@ namespace Soneta.Business
             Stawka(s, polska, StatusStawkiVat.ZeroKrajowa, 0m);
             Stawka(s, polska, StatusStawkiVat.Zwolniona, 0m);
 
-            Dodaj(s, new SposobZaplaty { Nazwa = "Gotówka", Typ = TypySposobowZaplaty.Gotówka }).Guid = SposobZaplaty.Gotówka;
-            Dodaj(s, new SposobZaplaty { Nazwa = "Przelew", Typ = TypySposobowZaplaty.Przelew }).Guid = SposobZaplaty.Przelew;
+            Dodaj(s, new SposobZaplaty { Typ = TypySposobowZaplaty.Gotówka }).Guid = SposobZaplaty.Gotówka;
+            Dodaj(s, new SposobZaplaty { Typ = TypySposobowZaplaty.Przelew }).Guid = SposobZaplaty.Przelew;
 
             foreach (var symbol in new[] { "PLN", "EUR", "USD" })
                 Dodaj(s, new Waluta { Symbol = symbol });

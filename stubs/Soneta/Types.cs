@@ -33,7 +33,6 @@ namespace Soneta.Types
 
         public override bool Equals(object obj) => obj is Currency c && this == c;
         public override int GetHashCode() => Value.GetHashCode();
-        public override string ToString() => Value.ToString("0.00", CultureInfo.InvariantCulture) + " " + Symbol;
     }
 
     /// <summary>A day; Empty for none.</summary>
