@@ -1,9 +1,11 @@
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using PriveTec.ImporterJPK._dodatek._impPage;
 using Soneta.Business;
 using Soneta.Business.UI;
+using Soneta.Core;
 using Xunit;
 
 // The stand-in's logs and the GUS_BIR_FILE variable are shared by the process.
@@ -29,6 +31,9 @@ static class Host
         strona.Params.cbDokZR = true;
         return strona;
     }
+
+    public static DokEwidencji[] Dokumenty(Session session, string numer)
+        => CoreModule.GetInstance(session).DokEwidencja.WgNumeruDokumentu[numer].ToArray();
 
     public static MessageBoxInformation Importuj(Session session, string plik) => Importuj(Strona(session), plik);
 

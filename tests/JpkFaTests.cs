@@ -28,9 +28,9 @@ public class JpkFaTests
         Assert.Equal(("Polska", "PL", RodzajPodmiotu.Krajowy), (odbiorca.Adres.Kraj, odbiorca.Adres.KodKraju, odbiorca.RodzajPodmiotu));
 
         var dok = CoreModule.GetInstance(s).DokEwidencja;
-        var sprzedaz = (SprzedazEwidencja)dok.WgNumeruDokumentu["FV/1/2024"].Single();
-        var zakup = (ZakupEwidencja)dok.WgNumeruDokumentu["D/77/2024"].Single();
-        var korekta = (SprzedazEwidencja)dok.WgNumeruDokumentu["FK/1/2024"].Single();
+        var sprzedaz = (SprzedazEwidencja)Host.Dokumenty(s, "FV/1/2024").Single();
+        var zakup = (ZakupEwidencja)Host.Dokumenty(s, "D/77/2024").Single();
+        var korekta = (SprzedazEwidencja)Host.Dokumenty(s, "FK/1/2024").Single();
         Assert.Equal(("SPT", "ZR", "SPT"), (sprzedaz.Definicja.Symbol, zakup.Definicja.Symbol, korekta.Definicja.Symbol));
         Assert.Same(odbiorca, sprzedaz.Podmiot);
         Assert.Equal("Dostawca Sp. z o.o.", ((Kontrahent)zakup.Podmiot).Nazwa);

@@ -8,11 +8,8 @@ using Xunit;
 
 public class JpkV7Tests
 {
-    private static DokEwidencji[] Dokumenty(Session s, string numer)
-        => CoreModule.GetInstance(s).DokEwidencja.WgNumeruDokumentu[numer].ToArray();
-
     private static T Dokument<T>(Session s, string numer) where T : DokEwidencji
-        => Dokumenty(s, numer).OfType<T>().Single();
+        => Host.Dokumenty(s, numer).OfType<T>().Single();
 
     private static string[] Procedury(Session s, HandlowyEwidencja dok)
         => CoreModule.GetInstance(s).RelProceduryVAT.Where(r => r.Dokument == dok).Select(r => r.Procedura.Typ + ":" + r.Procedura.Symbol).OrderBy(x => x).ToArray();
@@ -34,8 +31,8 @@ public class JpkV7Tests
         var zakup = Dokument<ZakupEwidencja>(s, "D/90/2024");
         Assert.Equal(new[] { "ZAKUPY:IMP" }, Procedury(s, zakup));
         Assert.Equal("MK", zakup.TypDokumentuJPK.Symbol);
-        Assert.Equal(2, Dokumenty(s, "WNT/1/2024").Length);
-        Assert.Equal(2, Dokumenty(s, "PV/1/2024").Length);
+        Assert.Equal(2, Host.Dokumenty(s, "WNT/1/2024").Length);
+        Assert.Equal(2, Host.Dokumenty(s, "PV/1/2024").Length);
         Assert.Equal("SPT", Dokument<SprzedazEwidencja>(s, "WDT/1/2024").Definicja.Symbol);
     }
 
@@ -49,7 +46,7 @@ public class JpkV7Tests
         Host.Importuj(strona, "jpk_v7m.xml");
 
         var zakup = Dokument<ZakupEwidencja>(s, "WNT/1/2024");
-        Assert.Empty(Dokumenty(s, "WNT/1/2024").OfType<SprzedazEwidencja>());
+        Assert.Empty(Host.Dokumenty(s, "WNT/1/2024").OfType<SprzedazEwidencja>());
         Assert.Equal(("ZUE", false, 500m), (zakup.Definicja.Symbol, zakup.PodlegaVAT, zakup.Wartosc.Value));
         Assert.Empty(zakup.NagEwidencjiVAT.Elementy);
         foreach (var wygenerowany in new VATEwidencja[] { Dokument<FWUENabyciaNależnyEwidencja>(s, "WNT/1/2024"), Dokument<FWUENabyciaNaliczonyEwidencja>(s, "WNT/1/2024") })
@@ -69,7 +66,7 @@ public class JpkV7Tests
 
         Host.Importuj(strona, "jpk_v7m.xml");
 
-        var zakup = Assert.IsType<ZakupEwidencja>(Assert.Single(Dokumenty(s, "PV/1/2024")));
+        var zakup = Assert.IsType<ZakupEwidencja>(Assert.Single(Host.Dokumenty(s, "PV/1/2024")));
         var wiersze = zakup.NagEwidencjiVAT.Elementy.Select(e => (e.Netto.Value, e.VAT.Value, e.Brutto.Value)).ToArray();
         Assert.Equal(new[] { (500m, 115m, 615m), (500m, 115m, 615m) }, wiersze);
         Assert.Contains("Dokumentów do procedur VAT podzial: 1", Log.Lines("Import"));
@@ -98,7 +95,7 @@ public class JpkV7Tests
 
         // Within a grosz of a whole rate gives that rate; a VAT of 3 or less (and no match) gives the ratio.
         var stawki = new[] { "S/1", "S/2", "S/3" }
-            .Select(n => ((HandlowyEwidencja)Dokumenty(s, n).Single()).NagEwidencjiVAT.Elementy.Single().DefinicjaStawki.Stawka.Procent.Value);
+            .Select(n => ((HandlowyEwidencja)Host.Dokumenty(s, n).Single()).NagEwidencjiVAT.Elementy.Single().DefinicjaStawki.Stawka.Procent.Value);
         Assert.Equal(new[] { 0.08m, 0.08m, 0.23m }, stawki);
     }
 }

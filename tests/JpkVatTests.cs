@@ -9,7 +9,7 @@ using Xunit;
 public class JpkVatTests
 {
     private static HandlowyEwidencja Dokument(Session s, string numer)
-        => (HandlowyEwidencja)CoreModule.GetInstance(s).DokEwidencja.WgNumeruDokumentu[numer].Single();
+        => (HandlowyEwidencja)Host.Dokumenty(s, numer).Single();
 
     [Fact]
     public void ImportRejestruVatZeSprzedazaDetalicznaNaIncydentalnego()

@@ -51,7 +51,7 @@ public class UstawieniaTests
 
         Host.Importuj(nowa, "jpk_fa.xml");
 
-        var sprzedaz = (SprzedazEwidencja)CoreModule.GetInstance(nowa).DokEwidencja.WgNumeruDokumentu["FV/1/2024"].Single();
+        var sprzedaz = (SprzedazEwidencja)Host.Dokumenty(nowa, "FV/1/2024").Single();
         Assert.Equal(("SPTUE", "sprzedaż hurtowa", new Date(2024, 1, 9)), (sprzedaz.Definicja.Symbol, sprzedaz.Opis, sprzedaz.DataDokumentu));
         Assert.Equal(SposobZaplaty.Przelew, sprzedaz.Platnosci.GetPrev().SposobZaplaty.Guid);
 

@@ -24,9 +24,9 @@ public class WalutaIStalyKontrahentTests
         Assert.Contains("Zaimportowano Dokumentow: 1/2.", box.Text);
         Assert.Contains(" - liczba błędów importu Dokumenty: 1", box.Text);
         Assert.Contains("FV/3/2024\r\n\tBłąd: Brak waluty GBP w ustawieniach enova.", Log.Lines("Import"));
-        Assert.Empty(CoreModule.GetInstance(s).DokEwidencja.WgNumeruDokumentu["FV/3/2024"]);
+        Assert.Empty(Host.Dokumenty(s, "FV/3/2024"));
 
-        var faktura = (SprzedazEwidencja)CoreModule.GetInstance(s).DokEwidencja.WgNumeruDokumentu["FV/2/2024"].Single();
+        var faktura = (SprzedazEwidencja)Host.Dokumenty(s, "FV/2/2024").Single();
         Assert.Equal("DE811907980", faktura.Podmiot.EuVAT);
         var wiersz = faktura.NagEwidencjiVAT.Elementy.Single();
         Assert.Equal(("PLN", 430.12m, 98.93m, 529.05m), (wiersz.Netto.Symbol, wiersz.Netto.Value, wiersz.VAT.Value, wiersz.Brutto.Value));
