@@ -26,7 +26,7 @@ public class GusBirTests
             var kontrahenci = CRMModule.GetInstance(s).Kontrahenci.ToList();
             Assert.Equal(3, kontrahenci.Count);
             var odbiorca = kontrahenci.Single(k => k.NIP == "1234563218");
-            Assert.Equal(("ODBIORCA SPÓŁKA AKCYJNA", "Marszałkowska", "10", "2", "00-001"), (odbiorca.Nazwa, odbiorca.Adres.Ulica, odbiorca.Adres.NrDomu, odbiorca.Adres.NrLokalu, odbiorca.Adres.KodPocztowyS));
+            Assert.Equal(("ODBIORCA SPÓŁKA AKCYJNA", "Marszałkowska", "10", "2", "00-001", "Polska", "PL"), (odbiorca.Nazwa, odbiorca.Adres.Ulica, odbiorca.Adres.NrDomu, odbiorca.Adres.NrLokalu, odbiorca.Adres.KodPocztowyS, odbiorca.Adres.Kraj, odbiorca.Adres.KodKraju));
             var dostawca = kontrahenci.Single(k => k.NIP == "7791011327");
             Assert.Equal(("Dostawca Sp. z o.o.", "Polna", "60-100", "Polska"), (dostawca.Nazwa, dostawca.Adres.Ulica, dostawca.Adres.KodPocztowyS, dostawca.Adres.Kraj));
             Assert.Equal(new[] { "Dostawca Sp. z o.o. - Podmiot nieodnaleziony" }, Log.Lines("Import GUS-BIR"));

@@ -77,7 +77,7 @@ namespace Soneta.CRM.Workers
     /// <summary>
     /// The GUS-BIR registry is a public server that can't be had here: this replacement looks the NIP up in
     /// a local registry file named by GUS_BIR_FILE, one line per entity:
-    /// NIP;name;street;house;flat;postal code;town.
+    /// NIP;name;street;house;flat;postal code;town. The registry holds Polish entities only, so the country is Poland.
     /// </summary>
     public class DaneZGusBirWorker
     {
@@ -102,6 +102,8 @@ namespace Soneta.CRM.Workers
             kontrahent.Adres.NrLokalu = dane[4];
             kontrahent.Adres.KodPocztowyS = dane[5];
             kontrahent.Adres.Miejscowosc = kontrahent.Adres.Poczta = dane[6];
+            var polska = CoreModule.GetInstance(kontrahent.Session).KrajeTbl.Poland;
+            (kontrahent.Adres.Kraj, kontrahent.Adres.KodKraju) = (polska.Nazwa, polska.Kod2);
             return null;
         }
     }
