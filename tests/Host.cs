@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text;
 using PriveTec.ImporterJPK._dodatek._impPage;
 using Soneta.Business;
 using Soneta.Business.UI;
@@ -37,6 +38,11 @@ static class Host
 
     public static MessageBoxInformation Importuj(Session session, string plik) => Importuj(Strona(session), plik);
 
-    public static MessageBoxInformation Importuj(PridarexImportJPK strona, string plik)
-        => (MessageBoxInformation)strona.Importuj(new NamedStream(plik, File.ReadAllBytes(Path.Combine("data", plik))));
+    /// <summary>Imports a test file, with the text co replaced by naCo where given.</summary>
+    public static MessageBoxInformation Importuj(PridarexImportJPK strona, string plik, string co = null, string naCo = null)
+    {
+        var tekst = File.ReadAllText(Path.Combine("data", plik));
+        if (co != null) tekst = tekst.Replace(co, naCo);
+        return (MessageBoxInformation)strona.Importuj(new NamedStream(plik, Encoding.UTF8.GetBytes(tekst)));
+    }
 }

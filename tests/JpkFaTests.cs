@@ -50,4 +50,23 @@ public class JpkFaTests
         Assert.Equal(3, dok.Count());
         Assert.Equal(3, CRMModule.GetInstance(s).Kontrahenci.Count());
     }
+
+    [Fact]
+    public void KorektaSamegoVatIFakturaBezNipuINieznanyKraj()
+    {
+        using var s = new Login().CreateSession(false, false);
+
+        // A correction of VAT alone (zero net), an invoice to a buyer already collected with a
+        // NIP, now without one, and a country prefix that the country table doesn't hold.
+        var box = Host.Importuj(Host.Strona(s), "jpk_fa.xml", "</JPK>",
+            "<Faktura><KodWaluty>PLN</KodWaluty><P_1>2024-01-22</P_1><P_2A>FK/2/2024</P_2A><P_3A>Kupiec</P_3A><P_3C>Firma Własna Sp. z o.o.</P_3C><P_4B>5260250274</P_4B><P_5A>EL</P_5A><P_5B>094259216</P_5B>" +
+            "<P_13_1>0.00</P_13_1><P_14_1>23.00</P_14_1><P_15>23.00</P_15><RodzajFaktury>KOREKTA</RodzajFaktury><NrFaKorygowanej>FV/1/2024</NrFaKorygowanej></Faktura>" +
+            "<Faktura><KodWaluty>PLN</KodWaluty><P_1>2024-01-25</P_1><P_2A>FV/4/2024</P_2A><P_3A>Odbiorca S.A.</P_3A><P_3C>Firma Własna Sp. z o.o.</P_3C><P_4B>5260250274</P_4B>" +
+            "<P_13_1>100.00</P_13_1><P_14_1>23.00</P_14_1><P_15>123.00</P_15><RodzajFaktury>VAT</RodzajFaktury></Faktura></JPK>");
+
+        Assert.Contains("Zaimportowano Dokumentow: 5/5.", box.Text);
+        var wiersz = ((SprzedazEwidencja)Host.Dokumenty(s, "FK/2/2024").Single()).NagEwidencjiVAT.Elementy.Single();
+        Assert.Equal((0m, 23m, 23m), (wiersz.Netto.Value, wiersz.VAT.Value, wiersz.Brutto.Value));
+        Assert.Same(Host.Dokumenty(s, "FV/1/2024").Single().Podmiot, Host.Dokumenty(s, "FV/4/2024").Single().Podmiot);
+    }
 }

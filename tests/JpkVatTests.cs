@@ -52,4 +52,19 @@ public class JpkVatTests
         Assert.Equal(("SPT", "korekta sprzedaży"), (korekta.Definicja.Symbol, korekta.Opis));
         Assert.Equal("sprzedaż", Dokument(s, "FV/10/2024").Opis);
     }
+
+    [Fact]
+    public void DokumentyBezNipuIdaDoKontrahentaOTejSamejNazwie()
+    {
+        using var s = new Login().CreateSession(false, false);
+
+        // A sale and a purchase under names already collected with a NIP, now without one.
+        var box = Host.Importuj(Host.Strona(s), "jpk_vat.xml", "</JPK>",
+            "<SprzedazWiersz><NazwaKontrahenta>Odbiorca S.A.</NazwaKontrahenta><DowodSprzedazy>FV/11/2024</DowodSprzedazy><DataWystawienia>2024-02-06</DataWystawienia><K_19>100.00</K_19><K_20>23.00</K_20></SprzedazWiersz>" +
+            "<ZakupWiersz><NazwaDostawcy>Dostawca Sp. z o.o.</NazwaDostawcy><DowodZakupu>D/81/2024</DowodZakupu><DataZakupu>2024-02-11</DataZakupu><K_45>100.00</K_45><K_46>23.00</K_46></ZakupWiersz></JPK>");
+
+        Assert.Contains("Zaimportowano Dokumentow: 6/6.", box.Text);
+        Assert.Same(Dokument(s, "FV/10/2024").Podmiot, Dokument(s, "FV/11/2024").Podmiot);
+        Assert.Same(Dokument(s, "D/80/2024").Podmiot, Dokument(s, "D/81/2024").Podmiot);
+    }
 }

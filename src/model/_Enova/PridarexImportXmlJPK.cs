@@ -558,9 +558,10 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                 rejestr.DATA_SPRZEDAZY = sJPK.DataSprzedazy;
                                 rejestr.NUMER = sJPK.DowodSprzedazy;
 
-                                // The contractor is found only by exact NIP and name together, the
-                                // same fields used when collecting.
-                                var o = CtnKontrahenci.Where(k => k.NIP == sJPK.NrKontrahenta && k.NAZWA == sJPK.NazwaKontrahenta).FirstOrDefault();
+                                // The contractor is found by exact NIP and name together, else by
+                                // name where either side lacks a NIP, as collecting keeps only the
+                                // first entry for such a name.
+                                var o = CtnKontrahenci.Where(k => k.NIP == sJPK.NrKontrahenta && k.NAZWA == sJPK.NazwaKontrahenta).FirstOrDefault() ?? CtnKontrahenci.Where(k => k.NAZWA == sJPK.NazwaKontrahenta && (string.IsNullOrEmpty(k.NIP) || string.IsNullOrEmpty(sJPK.NrKontrahenta))).FirstOrDefault();
 
                                 //Jeżeli nazwa występuje w słowniku wyjątków, to dokument idzie do głównego incydentalnego (takich kontrahentów się nie zakłada)
                                 if (STAŁY_KONTRAHENT.Contains(sJPK.NazwaKontrahenta))
@@ -690,7 +691,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                 rejestr.DATA_SPRZEDAZY = sJPK.DataZakupu;
                                 rejestr.NUMER = sJPK.DowodZakupu;
 
-                                var o = CtnKontrahenci.Where(k => k.NIP == sJPK.NrDostawcy && k.NAZWA == sJPK.NazwaDostawcy).FirstOrDefault();
+                                var o = CtnKontrahenci.Where(k => k.NIP == sJPK.NrDostawcy && k.NAZWA == sJPK.NazwaDostawcy).FirstOrDefault() ?? CtnKontrahenci.Where(k => k.NAZWA == sJPK.NazwaDostawcy && (string.IsNullOrEmpty(k.NIP) || string.IsNullOrEmpty(sJPK.NrDostawcy))).FirstOrDefault();
 
 
                                 rejestr.KontrahentGuid = o.EnovaGuid;
@@ -904,8 +905,8 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                 }
                             }
 
-                            var o = CtnKontrahenci.Where(k => k.NIP == fJPK.P_5B && k.NAZWA == fJPK.P_3A).FirstOrDefault();
-                            var oK = CtnKontrahenci.Where(k => k.NIP == fJPK.P_4B && k.NAZWA == fJPK.P_3C).FirstOrDefault();
+                            var o = CtnKontrahenci.Where(k => k.NIP == fJPK.P_5B && k.NAZWA == fJPK.P_3A).FirstOrDefault() ?? CtnKontrahenci.Where(k => k.NAZWA == fJPK.P_3A && (string.IsNullOrEmpty(k.NIP) || string.IsNullOrEmpty(fJPK.P_5B))).FirstOrDefault();
+                            var oK = CtnKontrahenci.Where(k => k.NIP == fJPK.P_4B && k.NAZWA == fJPK.P_3C).FirstOrDefault() ?? CtnKontrahenci.Where(k => k.NAZWA == fJPK.P_3C && (string.IsNullOrEmpty(k.NIP) || string.IsNullOrEmpty(fJPK.P_4B))).FirstOrDefault();
 
                             bool isKontrahent = false;
                             if (o != null)
@@ -1073,7 +1074,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                 }
 
 
-                                var o = CtnKontrahenci.Where(k => k.NIP == sJPK.NrKontrahenta && k.NAZWA == sJPK.NazwaKontrahenta).FirstOrDefault();
+                                var o = CtnKontrahenci.Where(k => k.NIP == sJPK.NrKontrahenta && k.NAZWA == sJPK.NazwaKontrahenta).FirstOrDefault() ?? CtnKontrahenci.Where(k => k.NAZWA == sJPK.NazwaKontrahenta && (string.IsNullOrEmpty(k.NIP) || string.IsNullOrEmpty(sJPK.NrKontrahenta))).FirstOrDefault();
 
                                 rejestr.KontrahentGuid = o.EnovaGuid;
                                 rejestr.KontrahentXml = o;
@@ -1318,7 +1319,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                 }
 
 
-                                var o = CtnKontrahenci.Where(k => k.NIP == sJPK.NrDostawcy && k.NAZWA == sJPK.NazwaDostawcy).FirstOrDefault();
+                                var o = CtnKontrahenci.Where(k => k.NIP == sJPK.NrDostawcy && k.NAZWA == sJPK.NazwaDostawcy).FirstOrDefault() ?? CtnKontrahenci.Where(k => k.NAZWA == sJPK.NazwaDostawcy && (string.IsNullOrEmpty(k.NIP) || string.IsNullOrEmpty(sJPK.NrDostawcy))).FirstOrDefault();
 
 
 
@@ -1919,9 +1920,10 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                 if (rowBrutto != 0)
                 {
                     // Rate is the VAT/net ratio rounded to two places, then to a whole percent.
-                    // For example, 230 / 1000 = 0.23 gives 23, and 80 / 1000 gives 8. A row whose
-                    // brutto is zero adds no position but still counts toward the totals.
-                    decimal stawkaVAT = Math.Round((Math.Round(rowVAT / rowNetto, 2) * 100));
+                    // For example, 230 / 1000 = 0.23 gives 23, and 80 / 1000 gives 8. A zero net
+                    // (a correction of VAT alone) gives 0. A row whose brutto is zero adds no
+                    // position but still counts toward the totals.
+                    decimal stawkaVAT = Math.Round((Math.Round(rowNetto != 0 ? rowVAT / rowNetto : 0, 2) * 100));
                     var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
                     pozycje.Add(pozycja);
                 }
@@ -1940,7 +1942,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                 if (rowBrutto != 0)
                 {
-                    decimal stawkaVAT = Math.Round((Math.Round(rowVAT / rowNetto, 2) * 100));
+                    decimal stawkaVAT = Math.Round((Math.Round(rowNetto != 0 ? rowVAT / rowNetto : 0, 2) * 100));
                     var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
                     pozycje.Add(pozycja);
                 }
@@ -1958,7 +1960,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                 if (rowBrutto != 0)
                 {
-                    decimal stawkaVAT = Math.Round((Math.Round(rowVAT / rowNetto, 2) * 100));
+                    decimal stawkaVAT = Math.Round((Math.Round(rowNetto != 0 ? rowVAT / rowNetto : 0, 2) * 100));
                     var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
                     pozycje.Add(pozycja);
                 }
@@ -1976,7 +1978,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                 if (rowBrutto != 0)
                 {
-                    decimal stawkaVAT = Math.Round((Math.Round(rowVAT / rowNetto, 2) * 100));
+                    decimal stawkaVAT = Math.Round((Math.Round(rowNetto != 0 ? rowVAT / rowNetto : 0, 2) * 100));
                     var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
                     pozycje.Add(pozycja);
                 }

@@ -303,10 +303,11 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
 
             var domyslnyKraj = CoreModule.GetInstance(session).KrajeTbl.Poland;
             // The country code is tried as a name, then as a two-letter code, then as a
-            // three-letter code; it can still end up null.
+            // three-letter code; a code found in none of them gives the default country.
             var kraj = CoreModule.GetInstance(session).KrajeTbl.WgNazwa[DOMYSLNYKODKRAJU];
             if (kraj == null) kraj = CoreModule.GetInstance(session).KrajeTbl.WgKodu2[DOMYSLNYKODKRAJU];
             if (kraj == null) kraj = CoreModule.GetInstance(session).KrajeTbl.WgKodu3[DOMYSLNYKODKRAJU];
+            if (kraj == null) kraj = domyslnyKraj;
 
             // WNT purchases create no VAT rows and are not subject to VAT; only the document value
             // is set.
@@ -337,8 +338,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                     vatCurr = Currency.Zero;
 
                     // For WNT purchases amounts are converted to PLN only for Poland or a non-EU
-                    // country; an EU country keeps the amounts in DOMYSLNAWALUTA. kraj must not be
-                    // null here, or !kraj.UE throws.
+                    // country; an EU country keeps the amounts in DOMYSLNAWALUTA.
                     if (domyslnyKraj == kraj || !kraj.UE)
                     {
                         if (DOMYSLNAWALUTA == "PLN")
@@ -436,11 +436,13 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                         }
                     }
                     // With PodzielVat the document value counts each net amount twice, e.g. a net
-                    // line of 100.00 adds 200.00 to the total. Gross is not used for WNT totals.
+                    // line of 100.00 adds 200.00 to the total. Gross is not used for WNT totals,
+                    // and the total takes the net in DOMYSLNAWALUTA, also where the line was
+                    // converted to PLN.
                     if (PodzielVat ) 
-                        walutaCalyDokument = walutaCalyDokument + new Currency(nettoCurr.Value * 2, nettoCurr.Symbol);
+                        walutaCalyDokument = walutaCalyDokument + new Currency(netto * 2, DOMYSLNAWALUTA);
                     else
-                        walutaCalyDokument = walutaCalyDokument + nettoCurr;
+                        walutaCalyDokument = walutaCalyDokument + new Currency(netto, DOMYSLNAWALUTA);
                 }
 
                 dokument.Wartosc = walutaCalyDokument;
@@ -577,14 +579,11 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                             {
                                 vatCurr = new Currency(Math.Round((double)vat * waluta.Kurs, 2), "PLN");
                             }
-                            // When only net was given, the foreign gross is derived back from the
-                            // row's PLN gross, e.g. a gross of 430.00 PLN at rate 4.30 gives
-                            // 100.00. This reads the row after its definition was set but before
-                            // its values are set below, so it sees whatever the row holds at this
-                            // point.
+                            // When no gross was given, the foreign gross is the line's own net
+                            // plus VAT, e.g. 100.00 and 23.00 give 123.00.
                             if (bruttoEuro == 0)
                             {
-                                bruttoEuro = (decimal)Math.Round((double)vatEwidencjiElemnet.Brutto.Value / waluta.Kurs, 2);
+                                bruttoEuro = netto + vat;
                             }
 
                         }
@@ -616,7 +615,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
 
                             if (bruttoEuro == 0)
                             {
-                                bruttoEuro = (decimal)Math.Round((double)vatEwidencjiElemnet.Brutto.Value / waluta.Kurs, 2);
+                                bruttoEuro = netto + vat;
                             }
                         }
                     }
@@ -643,11 +642,11 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
 
                     
 
-                    // Which setter is used depends on which amounts are non-zero: all three set
-                    // explicitly, net plus VAT lets the row compute gross, otherwise a single
-                    // gross or net value is set on its own. A line carrying only VAT sets no
-                    // amount.
-                    if (bruttoCurr.Value != 0 && nettoCurr.Value != 0 && vatCurr.Value != 0)
+                    // Which setter is used depends on which amounts are non-zero: gross and VAT
+                    // are set explicitly with the net (zero for a correction of VAT alone), net
+                    // plus VAT lets the row compute gross, otherwise a single gross or net value
+                    // is set on its own.
+                    if (bruttoCurr.Value != 0 && vatCurr.Value != 0)
                     {
                         vatEwidencjiElemnet.UstawWartosci(nettoCurr, vatCurr, bruttoCurr);
                     }
