@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using PriveTec.ImporterJPK._dodatek._impPage;
+using PriveTec.ImporterJPK._dodatek.model._Enova;
 using Soneta.Business;
 using Soneta.Business.UI;
 using Soneta.Core;
@@ -34,6 +36,27 @@ public class JpkV7Tests
         Assert.Equal(2, Host.Dokumenty(s, "WNT/1/2024").Length);
         Assert.Equal(2, Host.Dokumenty(s, "PV/1/2024").Length);
         Assert.Equal("SPT", Dokument<SprzedazEwidencja>(s, "WDT/1/2024").Definicja.Symbol);
+
+        var import = new PridarexImportXmlJPK(Host.Strona(s));
+        var jpk = new NamedStream(plik, File.ReadAllBytes(Path.Combine("data", plik)));
+        import.WczytajXml(jpk);
+        import.ReadXml(jpk);
+        Assert.Equal(("2024", "3"), (import.jednolityEPK.Naglowek.Rok, import.jednolityEPK.Naglowek.Miesiac));
+    }
+
+    [Fact]
+    public void DokumentyBezNipuIdaDoKontrahentaOTejSamejNazwie()
+    {
+        using var s = new Login().CreateSession(false, false);
+
+        // A sale and a purchase under names already collected with a NIP, now without one.
+        var box = Host.Importuj(Host.Strona(s), "jpk_v7m.xml", "</Ewidencja>",
+            "<SprzedazWiersz><NazwaKontrahenta>Odbiorca S.A.</NazwaKontrahenta><DowodSprzedazy>FV/21/2024</DowodSprzedazy><DataWystawienia>2024-03-06</DataWystawienia><K_19>100.00</K_19><K_20>23.00</K_20></SprzedazWiersz>" +
+            "<ZakupWiersz><NazwaDostawcy>Dostawca Sp. z o.o.</NazwaDostawcy><DowodZakupu>D/91/2024</DowodZakupu><DataZakupu>2024-03-04</DataZakupu><K_42>100.00</K_42><K_43>23.00</K_43></ZakupWiersz></Ewidencja>");
+
+        Assert.Contains("Zaimportowano Dokumentow: 9/9.", box.Text);
+        Assert.Same(Dokument<SprzedazEwidencja>(s, "FV/20/2024").Podmiot, Dokument<SprzedazEwidencja>(s, "FV/21/2024").Podmiot);
+        Assert.Same(Dokument<ZakupEwidencja>(s, "D/90/2024").Podmiot, Dokument<ZakupEwidencja>(s, "D/91/2024").Podmiot);
     }
 
     [Fact]

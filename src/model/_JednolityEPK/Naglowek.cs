@@ -75,6 +75,14 @@ namespace PriveTec.ImporterJPK._dodatek.model._JednolityEPK
             {
                 this.KodUrzedu = node.InnerText;
             }
+            else if (nazwa_wezla == "Rok" || Tools.CheckChildName(nazwa_wezla, "Rok"))
+            {
+                this.Rok = node.InnerText;
+            }
+            else if (nazwa_wezla == "Miesiac" || Tools.CheckChildName(nazwa_wezla, "Miesiac"))
+            {
+                this.Miesiac = node.InnerText;
+            }
         }
     }
 
