@@ -19,7 +19,7 @@ public class RegulyTests
     {
         Assert.Equal("1234563218", Tools.FormatujNIP(new KontrahentXML { NIP = "123-456-32-18", NIP_PREFIX = "PL" }, true));
         Assert.Equal("PL1234563218", Tools.FormatujNIP(new KontrahentXML { NIP = "123-456 32.18", NIP_PREFIX = "PL" }, false));
-        Assert.Equal("1234563218", Tools.FormatujNIP(new KontrahentXML { NIP = "PL 123-456-32-18", NIP_PREFIX = "PL" }, false));
+        Assert.Equal("PL1234563218", Tools.FormatujNIP(new KontrahentXML { NIP = "PL 123-456-32-18", NIP_PREFIX = "PL" }, false));
         Assert.Equal("DE811907980", Tools.FormatujNIP(new KontrahentXML { NIP = "811907980", NIP_PREFIX = "DE" }, true));
         Assert.Equal("-", Tools.FormatujNIP(new KontrahentXML { NIP = "-" }, true));
 
@@ -46,6 +46,12 @@ public class RegulyTests
 
         var c = new AdresE("Polna 12 60100 Poznań");
         Assert.Equal(("60 - 100", "12"), (c.kodPocztowy, c.nrDomu));
+
+        // The street before the code part, and the street after a part that starts with the code.
+        var d = new AdresE("ul. Długa 5/3, 00-950 Warszawa");
+        Assert.Equal(("00-950", "Warszawa", "Długa", "5", "3"), (d.kodPocztowy, d.miastoPoczta, d.ulica, d.nrDomu, d.nrLokalu));
+        var e = new AdresE("00950 Warszawa, ul. Długa 5");
+        Assert.Equal(("00 - 950", "Długa", "5"), (e.kodPocztowy, e.ulica, e.nrDomu));
 
         Assert.Equal("", new AdresE(null).kodPocztowy);
 

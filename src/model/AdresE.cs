@@ -64,7 +64,8 @@ namespace PriveTec.ImporterJPK._dodatek.model
 
             
 			// The flag is checked before the search, so the part holding the postal code is not
-			// added whole. Only the text before the code goes in, together with every later part.
+			// added whole. The parts before it, the text before the code and every later part go
+			// in.
 			foreach (string adresPar in lOdciete)
 			{
 
@@ -117,13 +118,27 @@ namespace PriveTec.ImporterJPK._dodatek.model
 						// depends on which pattern matched.
 						kodPocztowy = m.Value.Insert(2, " - ");
 						string[] splitArr = adresPar.Replace(m.Value, ";").Split(';');
-						miastoPoczta = splitArr.LastOrDefault();
-						lPoOdcieciu.Add(splitArr[0]);
+						miastoPoczta = splitArr.LastOrDefault().Trim();
+						if (splitArr[0] != "")
+						{
+							lPoOdcieciu.Add(splitArr[0]);
+						}
 
 						pierwszeZnalezione = true;
 						break;
 					}
 				}
+
+				if (!pierwszeZnalezione)
+				{
+					lPoOdcieciu.Add(adresPar);
+				}
+			}
+
+			// Without a postal code no part is taken as the street.
+			if (!pierwszeZnalezione)
+			{
+				lPoOdcieciu.Clear();
 			}
 
 			// -----------------------

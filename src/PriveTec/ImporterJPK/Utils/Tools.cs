@@ -125,14 +125,14 @@ namespace PriveTec.ImporterJPK.Utils
                 {
                     nip = nip.Substring(lPref);
                 }
-                if (nipTrim.StartsWith(KS.NIP_PREFIX.ToUpper()))
+                if (nipTrim.ToUpper().StartsWith(KS.NIP_PREFIX.ToUpper()))
                 {
                     nipTrim = nipTrim.Substring(lPref);
                 }
             }
 
-            // The prefix is added only when the raw NIP does not already start with it. Otherwise
-            // nipTrim is used as it stands.
+            // nipTrim holds the bare number, so the prefix goes in front of it whether or not the
+            // raw NIP already started with it.
             if (!KS.NIP.ToUpper().StartsWith(KS.NIP_PREFIX.ToUpper()))
             {
                 nipZPrefiksem = KS.NIP_PREFIX.ToUpper() + nip;
@@ -140,7 +140,7 @@ namespace PriveTec.ImporterJPK.Utils
             }
             else
             {
-                nipZPrefiksemBezMyslnikow = nipTrim;
+                nipZPrefiksemBezMyslnikow = KS.NIP_PREFIX.ToUpper() + nipTrim;
             }
 
           
@@ -191,7 +191,7 @@ namespace PriveTec.ImporterJPK.Utils
                 {
                     nipTrim = nipTrim.Substring(lPref);
                 }
-                // Unlike FormatujNIP, the prefix is always prepended here, even when it was just
+                // As in FormatujNIP, the prefix is always prepended, even when it was just
                 // stripped, so the prefixed forms are rebuilt from the bare number.
                 nipZPrefiksem = KS.NIP_PREFIX.ToUpper() + nip;
                 nipZPrefiksemBezMyslnikow = KS.NIP_PREFIX.ToUpper() + nipTrim;
