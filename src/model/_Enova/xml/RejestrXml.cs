@@ -371,7 +371,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                                 bruttoCurr = new Currency(Math.Round((double)brutto * waluta.Kurs, 2), "PLN");
 
                                 // nettoEuro takes the gross value, not the net, and is never read
-                                // afterwards; only nettoCurr feeds the total.
+                                // afterwards; only the line's net feeds the total.
                                 nettoEuro = brutto;
                             }
                             else if (netto != 0)
