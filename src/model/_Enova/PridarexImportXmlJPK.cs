@@ -77,9 +77,6 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
         {
             xmlDox = null;
             Encoding currentE = null;
-            var iso8859 = Encoding.GetEncoding("ISO8859-1");
-            var iso88592 = Encoding.GetEncoding("ISO8859-2");
-            var utf8 = Encoding.GetEncoding("UTF-8");
             var win1250 = Encoding.GetEncoding("Windows-1250");
             var TmpEncoding = Encoding.UTF8;
             string ver;
@@ -134,7 +131,6 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
             // Without a resolver no external DTDs or entities are fetched while loading.
             xmlDox.XmlResolver = null;
             var xmldocument = string.Empty;
-            var xmlRows = new List<string>();
             using (var sr = new StreamReader(ns.GetStream(), TmpEncoding))
                 xmldocument = sr.ReadToEnd();
             
@@ -169,7 +165,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                 jednolityEPK = new JednolityEPK();
                 jednolityEPK.WczytajPlikJPK(xmlDox);
 
-                bool v17 = false;
+                bool rozpoznanySchemat = false;
 
                 string kodSystemowyPlikJPK = jednolityEPK.Naglowek.KodFormularza.kodSystemowy;
                 string wersjaSchemaPlikJPK = jednolityEPK.Naglowek.KodFormularza.wersjaSchemy;
@@ -177,34 +173,34 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                 if (kodSystemowyPlikJPK == "JPK_FA (1)" && wersjaSchemaPlikJPK == "1-0")
                 {
-                    v17 = true;
+                    rozpoznanySchemat = true;
                 }
                 if (kodSystemowyPlikJPK == "JPK_FA (2)" && wersjaSchemaPlikJPK == "1-0")
                 {
-                    v17 = true;
+                    rozpoznanySchemat = true;
                 }
                 if (kodSystemowyPlikJPK == "JPK_FA (3)" && wersjaSchemaPlikJPK == "1-0")
                 {
-                    v17 = true;
+                    rozpoznanySchemat = true;
                 }
                 if (kodSystemowyPlikJPK == "JPK_FA (4)" && wersjaSchemaPlikJPK == "1-0")
                 {
-                    v17 = true;
+                    rozpoznanySchemat = true;
                 }
 
                 // For JPK_VAT, any schema version is accepted.
-                if(kodSystemowyPlikJPK == "JPK_VAT (2)") { v17 = true; }
-                if (kodSystemowyPlikJPK == "JPK_VAT (3)") { v17 = true; }
+                if(kodSystemowyPlikJPK == "JPK_VAT (2)") { rozpoznanySchemat = true; }
+                if (kodSystemowyPlikJPK == "JPK_VAT (3)") { rozpoznanySchemat = true; }
                 if (kodSystemowyPlikJPK == "JPK_V7M" ||
                     kodSystemowyPlikJPK == "JPK_V7M (1)" ||
                     kodSystemowyPlikJPK == "JPK_V7M (2)" ||
                     kodSystemowyPlikJPK == "JPK_V7K (1)" ||
                     kodSystemowyPlikJPK == "JPK_V7K (2)")
                 {
-                    v17 = true;
+                    rozpoznanySchemat = true;
                 }
 
-                if (!v17)
+                if (!rozpoznanySchemat)
                 {
                     return new MessageBoxInformation(CaptionWindowPridarex)
                     {
@@ -234,7 +230,6 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
         /// </summary>
         private string KodowaniePolskichZnakow(string org, Encoding kodowanie)
         {
-            var win1250 = Encoding.GetEncoding("Windows-1250");
             var utf8 = Encoding.UTF8;
 
             var tmp = org;
@@ -259,14 +254,14 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
         /// </summary>
         public bool SprawdzCzyJest(KontrahentXML kontrahent)
         {
-            bool bNIP = true;
+            bool brakNIP = true;
 
             if (!string.IsNullOrEmpty(kontrahent.NIP))
             {
-                bNIP = false;
+                brakNIP = false;
                 if (kontrahent.NIP.ToLower() == "brak")
                 {
-                    bNIP = true;
+                    brakNIP = true;
                 }
                 else
                 {
@@ -278,7 +273,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                 }
             }
 
-            if (bNIP)
+            if (brakNIP)
             {
                 // Without a usable NIP, a name equal to the company's full name is treated as the
                 // company itself.
@@ -294,7 +289,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                 {
                     if (!string.IsNullOrEmpty(kontrahent.NIP) && !string.IsNullOrEmpty(k.NIP))
                     {
-                        if (bNIP)
+                        if (brakNIP)
                         {
                             if (k.NIP.ToLower() == "brak")
                             {
@@ -790,22 +785,22 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                 CtnKontrahenci.Add(kontrahent);
                             }
 
-                            KontrahentXML kontrahentKrajowy = new KontrahentXML();
-                            kontrahentKrajowy.NAZWA = sJPK.P_3C;
-                            kontrahentKrajowy.ADRES = sJPK.P_3D;
-                            kontrahentKrajowy.NIP_PREFIX = sJPK.P_4A;
-                            kontrahentKrajowy.NIP = sJPK.P_4B;
-                            kontrahentKrajowy.KRAJ = sJPK.P_4A;
+                            KontrahentXML sprzedawca = new KontrahentXML();
+                            sprzedawca.NAZWA = sJPK.P_3C;
+                            sprzedawca.ADRES = sJPK.P_3D;
+                            sprzedawca.NIP_PREFIX = sJPK.P_4A;
+                            sprzedawca.NIP = sJPK.P_4B;
+                            sprzedawca.KRAJ = sJPK.P_4A;
                             // A missing seller name means the importing company is the seller, so
                             // its own NIP and name are used.
-                            if (string.IsNullOrEmpty(kontrahentKrajowy.NAZWA))
+                            if (string.IsNullOrEmpty(sprzedawca.NAZWA))
                             {
-                                kontrahentKrajowy.NIP = jednolityEPK.Podmiot.IdentyfikatorPodmiotu.NIP;
-                                kontrahentKrajowy.NAZWA = jednolityEPK.Podmiot.IdentyfikatorPodmiotu.PelnaNazwa;
+                                sprzedawca.NIP = jednolityEPK.Podmiot.IdentyfikatorPodmiotu.NIP;
+                                sprzedawca.NAZWA = jednolityEPK.Podmiot.IdentyfikatorPodmiotu.PelnaNazwa;
                             }
-                            if (!SprawdzCzyJest(kontrahentKrajowy))
+                            if (!SprawdzCzyJest(sprzedawca))
                             {
-                                CtnKontrahenci.Add(kontrahentKrajowy);
+                                CtnKontrahenci.Add(sprzedawca);
                             }
                         }
 
@@ -852,7 +847,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                         foreach (var fJPK in jednolityEPK.Faktury)
                         {
-                            var pozFakturyiJPKs = jednolityEPK.FakturaWiersze.Where(w => w.P_2B == fJPK.P_2A).ToList();
+                            var wierszeFaktury = jednolityEPK.FakturaWiersze.Where(w => w.P_2B == fJPK.P_2A).ToList();
 
                             RejestrXml rejestr = new RejestrXml();
 
@@ -874,7 +869,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                             rejestr.POZYCJE = new List<PozycjeXml>();
                             // Kwoty
-                            GetNettoBruttoVAT(out decimal rNetto, out decimal rBrutto, out decimal rVAT, fJPK, tmpCulture, pozFakturyiJPKs, rejestr.POZYCJE);
+                            GetNettoBruttoVAT(out decimal rNetto, out decimal rBrutto, out decimal rVAT, fJPK, tmpCulture, wierszeFaktury, rejestr.POZYCJE);
 
                             rejestr.NETTO = rNetto;
                             rejestr.BRUTTO = rBrutto;
@@ -906,17 +901,17 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                             }
 
                             var o = CtnKontrahenci.Where(k => k.NIP == fJPK.P_5B && k.NAZWA == fJPK.P_3A).FirstOrDefault() ?? CtnKontrahenci.Where(k => k.NAZWA == fJPK.P_3A && (string.IsNullOrEmpty(k.NIP) || string.IsNullOrEmpty(fJPK.P_5B))).FirstOrDefault();
-                            var oK = CtnKontrahenci.Where(k => k.NIP == fJPK.P_4B && k.NAZWA == fJPK.P_3C).FirstOrDefault() ?? CtnKontrahenci.Where(k => k.NAZWA == fJPK.P_3C && (string.IsNullOrEmpty(k.NIP) || string.IsNullOrEmpty(fJPK.P_4B))).FirstOrDefault();
+                            var oS = CtnKontrahenci.Where(k => k.NIP == fJPK.P_4B && k.NAZWA == fJPK.P_3C).FirstOrDefault() ?? CtnKontrahenci.Where(k => k.NAZWA == fJPK.P_3C && (string.IsNullOrEmpty(k.NIP) || string.IsNullOrEmpty(fJPK.P_4B))).FirstOrDefault();
 
                             bool isKontrahent = false;
                             if (o != null)
                             {
                                 isKontrahent = true;
                             }
-                            bool isKontrahentKrajowy = false;
-                            if (oK != null)
+                            bool isSprzedawca = false;
+                            if (oS != null)
                             {
-                                isKontrahentKrajowy = true;
+                                isSprzedawca = true;
                             }
                             // When the buyer was found, the invoice is a sale. Otherwise, when the
                             // seller was found, it is a purchase. Each kind is skipped when its
@@ -935,16 +930,16 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                 
                                 if (!ImportFilter.Params.cbDokSPT) continue;
                             }
-                            else if (isKontrahentKrajowy)
+                            else if (isSprzedawca)
                             {
-                                rejestr.KontrahentGuid = oK.EnovaGuid;
-                                rejestr.KontrahentXml = oK;
+                                rejestr.KontrahentGuid = oS.EnovaGuid;
+                                rejestr.KontrahentXml = oS;
 
                                 rejestr.Typ = TypDokumentu.FZ;
 
-                                if (!string.IsNullOrEmpty(oK.KRAJ))
+                                if (!string.IsNullOrEmpty(oS.KRAJ))
                                 {
-                                    rejestr.DOMYSLNYKODKRAJU = oK.KRAJ;
+                                    rejestr.DOMYSLNYKODKRAJU = oS.KRAJ;
                                 }
 
                                 if (!ImportFilter.Params.cbDokZR) continue;
@@ -1449,12 +1444,11 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                 // document save and all follow-up sessions for it. It is committed
                                 // only after every step has run, and an exception anywhere leaves
                                 // it uncommitted.
-                                using (var pp = EnovaSession.Login.Database.OpenConnectionWithTransaction(DatabaseType.SQLServer))
+                                using (var polaczenie = EnovaSession.Login.Database.OpenConnectionWithTransaction(DatabaseType.SQLServer))
                                 {
                                     Row r = null;
                                     bool rProceduraFill = false;
-                                    bool rEwidencjaPodzielVAT = false;
-                                    bool wygenerujVat = podzialVAT;
+                                    bool rEwidencjaWNT = false;
 
                                     progressLog.WriteLine(rejestr);
                                     using (var sessionX = EnovaSession.Login.CreateSession(false, false))
@@ -1462,16 +1456,16 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                         using (var t = sessionX.Logout(true))
                                         {
                                             // Save returns the saved register row, whether it
-                                            // already filled procedures, and whether it expects EU
-                                            // acquisition or split entries. The follow-up steps
-                                            // below depend on these three values.
+                                            // already filled procedures, and whether it took the
+                                            // EU acquisition (WNT) path. The follow-up steps below
+                                            // depend on these three values.
                                             var res = rejestr.Save(ImportFilter, stats, log, sessionX, WNT: wnt, PodzielVat: podzialVAT, 
                                                 WDT: wdt, PusteDokumenty: pusteDokumenty);
                                             // A null row here leaves r null, and the follow-up
                                             // steps below need it.
                                             if (res.Item1 != null) r = (HandlowyEwidencja)res.Item1;
                                             rProceduraFill = res.Item2;
-                                            rEwidencjaPodzielVAT = res.Item3;
+                                            rEwidencjaWNT = res.Item3;
                                             t.Commit();
                                         }
                                         sessionX.Save();
@@ -1590,20 +1584,20 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                                         // generate due/input entries, then split the input entry.
                                         // Flagged only: generate the entries without split. Split
                                         // only: split the purchase's own first VAT element.
-                                        if (rEwidencjaPodzielVAT && wygenerujVat)
+                                        if (rEwidencjaWNT && podzialVAT)
                                         {
                                             GenerujVatNaleznyNaliczony((ZakupEwidencja)r, rejestr, podzialVat: true);
                                         }
-                                        else if (rEwidencjaPodzielVAT)
+                                        else if (rEwidencjaWNT)
                                         {
                                             GenerujVatNaleznyNaliczony((HandlowyEwidencja)r, rejestr);
                                         }
-                                        else if (wygenerujVat)
+                                        else if (podzialVAT)
                                         {
                                             GenerujPodzialVatTakNie((ZakupEwidencja)r, rejestr);
                                         }
                                     }
-                                    pp.Commit();
+                                    polaczenie.Commit();
                                 }
                             }
                             catch (Exception ex)
@@ -1645,7 +1639,6 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 
                 ZakupEwidencja dokZakEwi = (ZakupEwidencja)core.DokEwidencja[dokument.Guid];
 
-                Context cx = Context.Empty.Clone(s);
                 using (var t = s.Logout(true))
                 {
                     PodzielElementyVatWorker p = new PodzielElementyVatWorker();
@@ -1709,9 +1702,8 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
         {
             FWUENabyciaNależnyEwidencja.GenerujNaliczonyWorker creator = new FWUENabyciaNależnyEwidencja.GenerujNaliczonyWorker();
             creator.Ewidencja = resultVatNalezny;
-            var resultVatNaliczony = creator.Generuj();
 
-            return resultVatNaliczony;
+            return creator.Generuj();
         }
 
         private FWUENabyciaNależnyEwidencja GenerujVatNalezny(Context cx, ZakupEwidencja dokZakEwi, RejestrXml rejestr)
@@ -1740,9 +1732,8 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
             ZakupEwidencja.GenerujNaleznyWorker creatorVatNalezny = new ZakupEwidencja.GenerujNaleznyWorker();
             creatorVatNalezny.Ewidencja = dokZakEwi;
             creatorVatNalezny.Param = paramsVatNalezny;
-            var resultVatNalezny = creatorVatNalezny.Generuj();
 
-            return resultVatNalezny;
+            return creatorVatNalezny.Generuj();
         }
 
         /// <summary>
@@ -1852,8 +1843,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
             var coreModule = CoreModule.GetInstance(session);
 
 
-            KrajTbl krajTbl = null;
-            krajTbl = coreModule.KrajeTbl.WgKodu2[rejestr.FieldEXT_KodKrajuNadaniaTIN];
+            KrajTbl krajTbl = coreModule.KrajeTbl.WgKodu2[rejestr.FieldEXT_KodKrajuNadaniaTIN];
             if (krajTbl == null)
             {
                 krajTbl = coreModule.KrajeTbl.WgKodu3[rejestr.FieldEXT_KodKrajuNadaniaTIN];
@@ -1890,7 +1880,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
             getBrutto = 0;
             getVat = 0;
             // Computed for every invoice, so RodzajFaktury must be non-null.
-            bool korektaVat = fJPK.RodzajFaktury.ToUpper() == "KOREKTA" ? true : false;
+            bool korektaVat = fJPK.RodzajFaktury.ToUpper() == "KOREKTA";
             if (!string.IsNullOrEmpty(fJPK.P_13_1) && !string.IsNullOrEmpty(fJPK.P_14_1))
             {
                 decimal rowNetto = decimal.Parse(fJPK.P_13_1, provider);
@@ -1924,7 +1914,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                     // (a correction of VAT alone) gives 0. A row whose brutto is zero adds no
                     // position but still counts toward the totals.
                     decimal stawkaVAT = Math.Round((Math.Round(rowNetto != 0 ? rowVAT / rowNetto : 0, 2) * 100));
-                    var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
+                    var pozycja = Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
                     pozycje.Add(pozycja);
                 }
             }
@@ -1943,7 +1933,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                 if (rowBrutto != 0)
                 {
                     decimal stawkaVAT = Math.Round((Math.Round(rowNetto != 0 ? rowVAT / rowNetto : 0, 2) * 100));
-                    var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
+                    var pozycja = Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
                     pozycje.Add(pozycja);
                 }
             }
@@ -1961,7 +1951,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                 if (rowBrutto != 0)
                 {
                     decimal stawkaVAT = Math.Round((Math.Round(rowNetto != 0 ? rowVAT / rowNetto : 0, 2) * 100));
-                    var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
+                    var pozycja = Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
                     pozycje.Add(pozycja);
                 }
             }
@@ -1979,7 +1969,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                 if (rowBrutto != 0)
                 {
                     decimal stawkaVAT = Math.Round((Math.Round(rowNetto != 0 ? rowVAT / rowNetto : 0, 2) * 100));
-                    var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
+                    var pozycja = Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
                     pozycje.Add(pozycja);
                 }
             }
@@ -2000,7 +1990,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                     // VAT is fixed at 0 here, so the computed rate is always 0. The position is
                     // tagged as domestic zero rate.
                     decimal stawkaVAT = Math.Round((Math.Round(rowVAT / rowNetto, 2) * 100));
-                    var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.ZeroKrajowa, stawkaVAT);
+                    var pozycja = Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.ZeroKrajowa, stawkaVAT);
                     pozycje.Add(pozycja);
                 }
             }
@@ -2019,7 +2009,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                 if (rowBrutto != 0)
                 {
                     decimal stawkaVAT = Math.Round((Math.Round(rowVAT / rowNetto, 2) * 100));
-                    var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
+                    var pozycja = Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Normalna, stawkaVAT);
                     pozycje.Add(pozycja);
                 }
             }
@@ -2039,7 +2029,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
                 {
                     decimal stawkaVAT = Math.Round((Math.Round(rowVAT / rowNetto, 2) * 100));
                     // P_13_7 is recorded as an exempt position with VAT 0.
-                    var pozycja = PriveTec.ImporterJPK.Utils.Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Zwolniona, stawkaVAT);
+                    var pozycja = Tools.GetPozycjaRejestru(listaPozycjiFA, rowNetto, rowVAT, StatusStawkiVat.Zwolniona, stawkaVAT);
                     pozycje.Add(pozycja);
                 }
             }
@@ -2068,17 +2058,17 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
             {
                 var bySprawdzic = (decimal)i / 100;
                 var wyniki = netto * bySprawdzic;
-                var tmp1 = Math.Round(wyniki, 2);
-                var tmp2 = Math.Round(tmp1 + (decimal)0.01, 2);
-                var tmp3 = Math.Round(tmp1 - (decimal)0.01, 2);
+                var wyliczonyVat = Math.Round(wyniki, 2);
+                var wyliczonyVatPlusGrosz = Math.Round(wyliczonyVat + 0.01m, 2);
+                var wyliczonyVatMinusGrosz = Math.Round(wyliczonyVat - 0.01m, 2);
 
                 // The search only runs when VAT is above 3. For smaller amounts a one-grosz
                 // tolerance fits too many rates, so the ratio-based rate computed above is
                 // returned instead.
                 if (vat > 3)
                 {
-                    if (vat == tmp1 || vat == tmp2 || vat == tmp3) return i;
-                    if (vat == tmp1) return i;
+                    if (vat == wyliczonyVat || vat == wyliczonyVatPlusGrosz || vat == wyliczonyVatMinusGrosz) return i;
+                    if (vat == wyliczonyVat) return i;
                 }
             }
 
