@@ -21,7 +21,6 @@ namespace Soneta.EwidencjaVat
 
         public static EwidencjaVatModule GetInstance(Session session) => new EwidencjaVatModule(session);
 
-        public KonfiguracjaEwidencjiVat Config { get; } = new KonfiguracjaEwidencjiVat();
         public EleEwidencjiVATT EleEwidencjiVATT => new EleEwidencjiVATT(session);
 
         /// <summary>A VAT row: given net and VAT its gross is their sum; given net or gross alone it derives the rest from its rate.</summary>
@@ -60,16 +59,6 @@ namespace Soneta.EwidencjaVat
 
             public void UstawWartosci(Currency netto, Currency vat) => UstawWartosci(netto, vat, netto + vat);
         }
-    }
-
-    public class KonfiguracjaEwidencjiVat
-    {
-        public KonfiguracjaOgolnaVat Ogólne { get; } = new KonfiguracjaOgolnaVat();
-    }
-
-    public class KonfiguracjaOgolnaVat
-    {
-        public bool FirmaPodlegaVAT => true;
     }
 
     public abstract class ElemEwidencjiVAT : EwidencjaVatModule.ElemEwidencjiVATAkcyzyRow

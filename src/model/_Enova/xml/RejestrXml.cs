@@ -69,12 +69,12 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
         }
 
         /// <summary>
-        /// Codes 0 and 10 mean sale date falling back to issue date, 1 and 11 mean issue date; any
-        /// other code gives an empty date.
+        /// DataOperacji and its M1 variant mean sale date falling back to issue date, DataDokumentu
+        /// and its M1 variant mean issue date; any other code gives an empty date.
         /// </summary>
         private Date GetDataWgConfig(int dataRodzaj)
         {
-            if (dataRodzaj == 0 || dataRodzaj == 10)
+            if (dataRodzaj == (int)DataKurusEnum.DataOperacji || dataRodzaj == (int)DataKurusEnum.DataOperacjiM1)
             {
                 if (string.IsNullOrEmpty(this.DATA_SPRZEDAZY))
                 {
@@ -83,7 +83,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                 else
                     return Tools.ParseToDate(this.DATA_SPRZEDAZY);
             }
-            else if (dataRodzaj == 1 || dataRodzaj == 11)
+            else if (dataRodzaj == (int)DataKurusEnum.DataDokumentu || dataRodzaj == (int)DataKurusEnum.DataDokumentuM1)
             {
                 return Tools.ParseToDate(this.DATA_WYSTAWIENIA);
             }
@@ -112,14 +112,10 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
 
         internal Tuple<Row, bool, bool> Save(_impPage.PridarexImportJPK filter, ImportJPKImportStat stats, Log importLog, Session session, bool WNT = false, bool PodzielVat = false, bool WDT = false, bool PusteDokumenty = false)
         {
-             bool FirmaWystepujeJakoPodatnikVAT = EwidencjaVatModule.GetInstance(session).Config.Ogólne.FirmaPodlegaVAT;
-
             // A document with no lines is rejected and counted as an error unless PusteDokumenty
             // allows it; the second flag of the result marks it as skipped.
             if (POZYCJE.Count == 0 && !PusteDokumenty)
             {
-                FirmaWystepujeJakoPodatnikVAT = false;
-
                 importLog.WriteLine(string.Format("Informacja - dokument {0} z dnia {1} nie posiada wartośći", NUMER, DATA_WYSTAWIENIA));
 
                 stats.Errors++;
@@ -133,7 +129,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
 
             if (filter.Params.prmsEnova.StalyKontrahentBool)
             {
-                podmiot = (CrmModule.Kontrahenci)[filter.Params.prmsEnova.StalyKontrahentGuid];
+                podmiot = CrmModule.Kontrahenci[filter.Params.prmsEnova.StalyKontrahentGuid];
             }
             else
             {
@@ -179,7 +175,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                             podmiot.EuVAT.ToLower() == "brak" ||
                             podmiot.EuVAT.ToLower() == "-");
 
-            bool maPrefix = false;
+            bool WNTbool = false;
             bool WDTbool = false;
             // Definition choice order: corrections first, then parties with no NIP (only when
             // CzyRozdzielacKontrahentowBezNipu is on), then WDT for sales or WNT for purchases,
@@ -229,7 +225,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
 
                 if (WNT)
                 {
-                    maPrefix = true;
+                    WNTbool = true;
                 }
                 if (KOREKTA)
                 {
@@ -250,7 +246,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                     {
                         defDok = filter.Params.DefinicjaZakupBezNipu;
                         opis = filter.Params.OpisZakupBezNipu;
-                    }else if (maPrefix)
+                    }else if (WNTbool)
                     {
                         defDok = filter.Params.DefinicjaZakupZUE;
                         opis = filter.Params.OpisZakupZUE;
@@ -311,7 +307,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
 
             // WNT purchases create no VAT rows and are not subject to VAT; only the document value
             // is set.
-            if (maPrefix)
+            if (WNTbool)
             {
                 dokument.PodlegaVAT = false;
                 foreach (var pozycje in POZYCJE)
@@ -331,8 +327,6 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
 
                     
 
-                    //POSTAWOWA BRUTTO EUROWE
-                    decimal nettoEuro = 0;
                     nettoCurr = Currency.Zero;
                     bruttoCurr = Currency.Zero;
                     vatCurr = Currency.Zero;
@@ -369,10 +363,6 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                             {
                                 nettoCurr = new Currency(Math.Round((double)netto * waluta.Kurs, 2), "PLN");
                                 bruttoCurr = new Currency(Math.Round((double)brutto * waluta.Kurs, 2), "PLN");
-
-                                // nettoEuro takes the gross value, not the net, and is never read
-                                // afterwards; only the line's net feeds the total.
-                                nettoEuro = brutto;
                             }
                             else if (netto != 0)
                             {
@@ -381,7 +371,6 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                             else if (brutto != 0)
                             {
                                 bruttoCurr = new Currency(Math.Round((double)brutto * waluta.Kurs, 2), "PLN");
-                                nettoEuro = brutto;
                             }
                             if (vat != 0)
                             {
@@ -396,8 +385,6 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                             {
                                 nettoCurr = new Currency(Math.Round((double)netto * waluta.Kurs, 2), "PLN");
                                 bruttoCurr = new Currency(Math.Round((double)brutto * waluta.Kurs, 2), "PLN");
-
-                                nettoEuro = brutto;
                             }
                             else if (netto != 0)
                             {
@@ -406,7 +393,6 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                             else if (brutto != 0)
                             {
                                 bruttoCurr = new Currency(Math.Round((double)brutto * waluta.Kurs, 2), "PLN");
-                                nettoEuro = brutto;
                             }
                             if (vat != 0)
                             {
@@ -791,7 +777,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
             // whether the WNT path was taken.
             stats.Documents++;
 
-            return new Tuple<Row, bool, bool>(dokument, false, maPrefix);
+            return new Tuple<Row, bool, bool>(dokument, false, WNTbool);
             
         }
 
@@ -804,21 +790,18 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
             if (waluta == "EUR")
             {
                 var eur = HandelModule.GetInstance(session).Waluty.Waluty.EUR;
-                var res = HandelModule.GetInstance(session).Waluty.TabeleKursowe.NBP.Kurs(eur, dataKursu, true, false);
-                return res;
+                return HandelModule.GetInstance(session).Waluty.TabeleKursowe.NBP.Kurs(eur, dataKursu, true, false);
             }
             else if (waluta == "USD")
             {
                 var usd = HandelModule.GetInstance(session).Waluty.Waluty.WgSymbolu["USD"];
-                var res = HandelModule.GetInstance(session).Waluty.TabeleKursowe.NBP.Kurs(usd, dataKursu, true, false);
-                return res;
+                return HandelModule.GetInstance(session).Waluty.TabeleKursowe.NBP.Kurs(usd, dataKursu, true, false);
             }
             else
             {
-                var usd = HandelModule.GetInstance(session).Waluty.Waluty.WgSymbolu[waluta];
-                if (usd == null) throw new Exception("Brak waluty " + waluta + " w ustawieniach enova.");
-                var res = HandelModule.GetInstance(session).Waluty.TabeleKursowe.NBP.Kurs(usd, dataKursu, true, false);
-                return res;
+                var znalezionaWaluta = HandelModule.GetInstance(session).Waluty.Waluty.WgSymbolu[waluta];
+                if (znalezionaWaluta == null) throw new Exception("Brak waluty " + waluta + " w ustawieniach enova.");
+                return HandelModule.GetInstance(session).Waluty.TabeleKursowe.NBP.Kurs(znalezionaWaluta, dataKursu, true, false);
             }
         }
 
