@@ -49,12 +49,12 @@ namespace PriveTec.ImporterJPK._dodatek.model
             
 
 			string[] textSplit = stringUpdated.Split(new char[]{ ','});
-			foreach (string temp in textSplit)
+			foreach (string czesc in textSplit)
 			{
-				string storaginKod = temp.TrimStart().TrimEnd();
-				if (storaginKod != "")
+				string czescPrzycieta = czesc.TrimStart().TrimEnd();
+				if (czescPrzycieta != "")
 				{
-					lOdciete.Add(storaginKod);
+					lOdciete.Add(czescPrzycieta);
 				}
 			}
 

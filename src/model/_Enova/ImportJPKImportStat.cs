@@ -12,14 +12,14 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
 {
     /// <summary>
     /// Counters for one import run: Documents/Duplicates/Errors count documents,
-    /// Pracownicy/DuplicatesP/ErrorsP count business partners, DokumentyPlik is the document total
+    /// Podmioty/DuplicatesP/ErrorsP count business partners, DokumentyPlik is the document total
     /// in the file.
     /// </summary>
     public sealed class ImportJPKImportStat {
         public int Documents;
         public int Duplicates;
         public int Errors;
-        public int Pracownicy;
+        public int Podmioty;
         public int DuplicatesP;
         public int ErrorsP;
 
@@ -32,7 +32,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova
         {
             var desc = new List<string>();
 
-            desc.Add(string.Format((Pracownicy > 0 ? "Zaimportowano Podmiotów: {0}." : "Nie zaimportowano żadnych Podmiotów."), Pracownicy));
+            desc.Add(string.Format((Podmioty > 0 ? "Zaimportowano Podmiotów: {0}." : "Nie zaimportowano żadnych Podmiotów."), Podmioty));
             // The "nothing imported" text shows duplicates over the file total, e.g. 0 imported, 5
             // duplicates of 7 in the file gives "(5/7)".
             desc.Add(string.Format((Documents > 0 ? "Zaimportowano Dokumentow: {0}/{1}." : "Nie zaimportowano żadnych dokumentów ({2}/{1})."), Documents, DokumentyPlik, Duplicates));

@@ -53,7 +53,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
         #region Save
         /// <summary>
         /// Matches an existing partner first and creates one only if none is found; counts a new
-        /// partner in Pracownicy and a match in DuplicatesP, so each call bumps exactly one of
+        /// partner in Podmioty and a match in DuplicatesP, so each call bumps exactly one of
         /// them.
         /// </summary>
         internal Kontrahent Save(Session session, ImportJPKImportStat stats, Log log)
@@ -61,11 +61,11 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
             var prmsEnova = new UstawieniaEnova(session);
             CRMModule cr = CRMModule.GetInstance(session);
             bool niestandardowyKonwerter = prmsEnova.niestandardowyKonwerter;
-            bool szukajWgAdresu = false;
+            bool incydentalny = false;
 
             Kontrahent k = null;
 
-            k = Tools.GetKontrahent(session, szukajWgAdresu, this); 
+            k = Tools.GetKontrahent(session, incydentalny, this); 
 
             if (k == null)
             {
@@ -108,7 +108,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
                 {
                     UzupelnijKrajKontrahenta(k,KRAJ);
                 }
-                stats.Pracownicy++;
+                stats.Podmioty++;
             }
             else
             {
@@ -198,7 +198,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
         }
         #endregion
 
-        #region FormatujNIP
+        #region PoprawPodwojnyKrajNIP
         /// <summary>
         /// Removes a doubled "PL" prefix in front of a known EU code, e.g. "PLDE123" becomes
         /// "DE123". Only the first matching pair is handled, and every occurrence of it is
@@ -231,7 +231,7 @@ namespace PriveTec.ImporterJPK._dodatek.model._Enova.xml
         }
         #endregion
 
-        #region FormatujNIP 2
+        #region FormatujNIP
 
         /// <summary>
         /// Removes spaces and dots, and dashes too unless kreski is set. With KodKraju the country
