@@ -32,7 +32,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 		{
 			get
 			{
-				var assembly = System.Reflection.Assembly.GetExecutingAssembly();
+				var assembly = Assembly.GetExecutingAssembly();
 				// This must match the embedded resource name exactly. If the resource is not
 				// found, the stream is null and Logo returns null instead of throwing.
 				string resourceName = "enova365.PridarexImporterJPK.Resources.logo3.png";
@@ -436,8 +436,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 				{
 					try
 					{
-						DefinicjaDokumentu definicjaZakupZUE = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokZUE_conf];
-						_definicjaZakupZUE = definicjaZakupZUE;
+						_definicjaZakupZUE = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokZUE_conf];
 					}
 					catch
 					{
@@ -473,7 +472,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 			var View = co.DefDokumentow.CreateView();
 			// The condition is combined with &=, so it narrows any condition the view already
 			// carries.
-			View.Condition &= new Soneta.Business.FieldCondition.Equal("Typ", "Zakup ewidencja");
+			View.Condition &= new FieldCondition.Equal("Typ", "Zakup ewidencja");
 			return View;
 		}
 		private DefinicjaDokumentu _definicjaZakup = null;
@@ -485,8 +484,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 				{
 					try
 					{
-						DefinicjaDokumentu definicjaZakup = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokZR_conf];
-						_definicjaZakup = definicjaZakup;
+						_definicjaZakup = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokZR_conf];
 					}
 					catch
 					{
@@ -518,8 +516,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 				{
 					try
 					{
-						DefinicjaDokumentu definicjaZakupK = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokZRK_conf];
-						_definicjaZakupK = definicjaZakupK;
+						_definicjaZakupK = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokZRK_conf];
 					}
 					catch
 					{
@@ -569,8 +566,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 				{
 					try
 					{
-						DefinicjaDokumentu definicjaZakupBezNipu = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokZR_confBezNipu];
-						_definicjaZakupBezNipu = definicjaZakupBezNipu;
+						_definicjaZakupBezNipu = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokZR_confBezNipu];
 					}
 					catch
 					{
@@ -601,8 +597,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 				{
 					try
 					{
-						DefinicjaDokumentu definicjaZakupKBezNipu = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokZRK_confBezNipu];
-						_definicjaZakupKBezNipu = definicjaZakupKBezNipu;
+						_definicjaZakupKBezNipu = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokZRK_confBezNipu];
 					}
 					catch
 					{
@@ -662,8 +657,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 				{
 					try
 					{
-						DefinicjaDokumentu definicjaSprzedaz = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokSPT_conf];
-						_definicjaSprzedaz = definicjaSprzedaz;
+						_definicjaSprzedaz = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokSPT_conf];
 					}
 					catch
 					{
@@ -687,7 +681,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 			var View = co.DefDokumentow.CreateView();
 			// Sales pickers are limited to definitions whose type reads "Sprzedaż ewidencja". The
 			// same filter is repeated in each sales list method.
-			View.Condition &= new Soneta.Business.FieldCondition.Equal("Typ", "Sprzedaż ewidencja");
+			View.Condition &= new FieldCondition.Equal("Typ", "Sprzedaż ewidencja");
 			return View;
 		}
 		private DefinicjaDokumentu _definicjaSprzedazSPTUE = null;
@@ -699,8 +693,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 				{
 					try
 					{
-						DefinicjaDokumentu definicjaSprzedazSPTUE = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokSPTUE_conf];
-						_definicjaSprzedazSPTUE = definicjaSprzedazSPTUE;
+						_definicjaSprzedazSPTUE = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokSPTUE_conf];
 					}
 					catch
 					{
@@ -732,8 +725,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 				{
 					try
 					{
-						DefinicjaDokumentu definicjaSprzedazK = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokSPTK_conf];
-						_definicjaSprzedazK = definicjaSprzedazK;
+						_definicjaSprzedazK = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokSPTK_conf];
 					}
 					catch
 					{
@@ -755,7 +747,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 		{
 			var co = CoreModule.GetInstance(Session);
 			var View = co.DefDokumentow.CreateView();
-			View.Condition &= new Soneta.Business.FieldCondition.Equal("Typ", "Sprzedaż ewidencja");
+			View.Condition &= new FieldCondition.Equal("Typ", "Sprzedaż ewidencja");
 			return View;
 		}
 		// Konfiguracja z Nr dokumentu - bez Nipu /////
@@ -785,8 +777,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 				{
 					try
 					{
-						DefinicjaDokumentu definicjaSprzedazBezNipu = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokSPT_confBezNipu];
-						_definicjaSprzedazBezNipu = definicjaSprzedazBezNipu;
+						_definicjaSprzedazBezNipu = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokSPT_confBezNipu];
 					}
 					catch
 					{
@@ -808,7 +799,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 		{
 			var co = CoreModule.GetInstance(Session);
 			var View = co.DefDokumentow.CreateView();
-			View.Condition &= new Soneta.Business.FieldCondition.Equal("Typ", "Sprzedaż ewidencja");
+			View.Condition &= new FieldCondition.Equal("Typ", "Sprzedaż ewidencja");
 			return View;
 		}
 		private DefinicjaDokumentu _definicjaSprzedazKBezNipu = null;
@@ -820,8 +811,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 				{
 					try
 					{
-						DefinicjaDokumentu definicjaSprzedazKBezNipu = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokSPTK_confBezNipu];
-						_definicjaSprzedazKBezNipu = definicjaSprzedazKBezNipu;
+						_definicjaSprzedazKBezNipu = CoreModule.GetInstance(Session).DefDokumentow.WgSymbolu[defDokSPTK_confBezNipu];
 					}
 					catch
 					{
@@ -843,7 +833,7 @@ namespace PriveTec.ImporterJPK._dodatek._config
 		{
 			var co = CoreModule.GetInstance(Session);
 			var View = co.DefDokumentow.CreateView();
-			View.Condition &= new Soneta.Business.FieldCondition.Equal("Typ", "Sprzedaż ewidencja");
+			View.Condition &= new FieldCondition.Equal("Typ", "Sprzedaż ewidencja");
 			return View;
 		}
 		// konfiguracja Korekta ujemna

@@ -44,21 +44,13 @@ namespace PriveTec.ImporterJPK._dodatek._config.model
 		/// </summary>
 		private static string PobierzDateKompilacji(bool OnlyNumber = false)
 		{
-			DateTime now = new DateTime(2025, 1, 25);
-			string dane = String.Concat(new string[]
-			{
-				"Aktualizacja: ",
-				now.Year.ToString("0000"),
-				"-",
-				now.Month.ToString("00"),
-				"-",
-				now.Day.ToString("00")
-			});
-			dane = dane + " " + now.Hour.ToString("00") + ":" + now.Minute.ToString("00");
-			string sNOW = now.Year.ToString("0000") + now.Month.ToString("00") + now.Day.ToString("00");
+			DateTime dataAktualizacji = new DateTime(2025, 1, 25);
+			string dane = "Aktualizacja: " + dataAktualizacji.Year.ToString("0000") + "-" + dataAktualizacji.Month.ToString("00") + "-" + dataAktualizacji.Day.ToString("00");
+			dane = dane + " " + dataAktualizacji.Hour.ToString("00") + ":" + dataAktualizacji.Minute.ToString("00");
+			string cyfryDaty = dataAktualizacji.Year.ToString("0000") + dataAktualizacji.Month.ToString("00") + dataAktualizacji.Day.ToString("00");
 			if (OnlyNumber)
 			{
-				return sNOW;
+				return cyfryDaty;
 			}
 			return dane;
 		}

@@ -24,7 +24,6 @@ namespace PriveTec.ImporterJPK.Utils
         public static PozycjeXml GetPozycjaRejestru(List<FakturaJPKWiersz> listaPozycjiFA, decimal NETTO, decimal VAT, StatusStawkiVat stawkaStat, decimal stawka)
         {
 
-            CultureInfo cul = new CultureInfo("en-US");
             PozycjeXml pozycja = new PozycjeXml();
 
             pozycja.NETTO = NETTO;
@@ -223,7 +222,7 @@ namespace PriveTec.ImporterJPK.Utils
         public static T PobierzProperties<T>(T importObj, XmlNode child, bool atrybuty = true)
         {
             CultureInfo cul = new CultureInfo("en-US");
-            System.Reflection.PropertyInfo[] properties = importObj.GetType().GetProperties();
+            PropertyInfo[] properties = importObj.GetType().GetProperties();
             foreach (var item in properties)
             {
                 string localAs = "";
@@ -259,7 +258,7 @@ namespace PriveTec.ImporterJPK.Utils
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                     continue;
